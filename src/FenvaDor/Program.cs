@@ -9,6 +9,25 @@ namespace FenvaDor
 {
 	using System.Resources;
 
+	internal static class Program
+	{
+		/// <summary>
+		/// The version of this program's assembly.
+		/// </summary>
+		public static string Version
+		{
+			get { return typeof(Program).Assembly.GetName().Version.ToString(); }
+		}
+
+		[STAThread]
+		static void Main()
+		{
+			Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(false);
+			Application.Run(new NokiaMapsForm());
+		}
+	}
+
     internal class ExportUtils
     {
 
