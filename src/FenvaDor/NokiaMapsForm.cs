@@ -1960,7 +1960,6 @@ namespace FenvaDor
 		void ActionEnd()
 		{
 			inProgress = false;
-			ProgressClear();
 			UpdateEnabled();
 			Cursor = Cursors.Default;
 		}

@@ -17,6 +17,11 @@ namespace FenvaDor
 
 		private const string regKeyName = @"Software\FenvaDor";
 
+		static OptionManager()
+		{
+			NmRequest.OptionNokiaServer = Get(optNokiaMapsServer);
+		}
+
 		/// <summary>
 		/// The stored value, else the built-in server for optNokiaMapsServer and "" for the others.
 		/// </summary>
@@ -35,6 +40,8 @@ namespace FenvaDor
 		{
 			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(regKeyName))
 				key.SetValue(name, (value == null) ? "" : value);
+			if (name.Equals(optNokiaMapsServer))
+				NmRequest.OptionNokiaServer = value;
 		}
 
 		/// <summary>

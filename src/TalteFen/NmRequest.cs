@@ -60,6 +60,15 @@ namespace TalteFen
         }
 
         private static readonly string defNokiaServer   = "download.maploader.s2g.gate5.de";
+        private static string optionNokiaServer = null;
+
+        /// <summary>
+        /// The server that DownloadItems, AllVersions and ActualVersion ask; null for the built-in one.
+        /// </summary>
+        public static string OptionNokiaServer
+        {
+            set { NmRequest.optionNokiaServer = value; }
+        }
 
         public NmResponse Send(string requestCmd, string requestString)
         {
@@ -252,7 +261,7 @@ namespace TalteFen
 
         public static NmItemCollection DownloadItems(NmRequestType reqType, int mapMajor, string mapVersion, IWebProxy proxy)
         {
-            NmRequest   req	= new NmRequest(reqType, mapMajor, mapVersion, null, proxy);
+            NmRequest   req	= new NmRequest(reqType, mapMajor, mapVersion, NmRequest.optionNokiaServer, proxy);
             NmResponse  resp	= req.Send();
             NmItemCollection items = resp.GetItems();
             return items;
