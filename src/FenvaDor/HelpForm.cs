@@ -11,7 +11,7 @@ namespace FenvaDor
 	public class HelpForm : System.Windows.Forms.Form
 	{
 		private System.ComponentModel.IContainer components = null;
-		private System.Windows.Forms.TextBox tbHelp;
+		private System.Windows.Forms.Label labHelp;
 
 		public HelpForm()
 		{
@@ -28,18 +28,16 @@ namespace FenvaDor
 		#region Windows Form Designer generated code
 		private void InitializeComponent()
 		{
-			this.tbHelp = new System.Windows.Forms.TextBox();
+			this.labHelp = new System.Windows.Forms.Label();
 			this.SuspendLayout();
 			// 
-			// tbHelp
+			// labHelp
 			// 
-			this.tbHelp.Dock = System.Windows.Forms.DockStyle.Fill;
-			this.tbHelp.Multiline = true;
-			this.tbHelp.Name = "tbHelp";
-			this.tbHelp.ReadOnly = true;
-			this.tbHelp.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
-			this.tbHelp.TabIndex = 0;
-			this.tbHelp.Text = "1. Get map infos: choose Nokia Maps 2 and/or 3, the current or all versions, and press "
+			this.labHelp.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.labHelp.Name = "labHelp";
+			this.labHelp.Padding = new System.Windows.Forms.Padding(6);
+			this.labHelp.TabIndex = 0;
+			this.labHelp.Text = "1. Get map infos: choose Nokia Maps 2 and/or 3, the current or all versions, and press "
 				+ "\"Get Map Infos from NOKIA Server\". The tree lists voices, the map loader software, the compatible "
 				+ "devices and the maps of each version. Extras > Options sets the map server and an HTTP proxy.\r\n\r\n"
 				+ "2. Schedule: select a node and press \">>\", double-click it or right-click it to add the item, its "
@@ -56,7 +54,7 @@ namespace FenvaDor
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.ClientSize = new System.Drawing.Size(500, 320);
-			this.Controls.Add(this.tbHelp);
+			this.Controls.Add(this.labHelp);
 			this.Name = "HelpForm";
 			this.ShowInTaskbar = false;
 			this.Text = "FenvaDor Help";

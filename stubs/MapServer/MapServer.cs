@@ -225,14 +225,16 @@ namespace MapServer
 			else
 				return item;
 
-			string content = string.Format("{0} {1} {2} {3}\n", major, type, item.GetAttribute("Name"), item.GetAttribute("Ver"));
+			// Data that does not compress, as much of it as the id says, the same on every run.
+			Random random = new Random(int.Parse(id));
 			MemoryStream ms = new MemoryStream();
 			using (ZipOutputStream zip = new ZipOutputStream(ms))
 			{
 				foreach (string entry in entries)
 				{
 					zip.PutNextEntry(new ZipEntry(entry) { DateTime = new DateTime(2010, 1, 1) });
-					byte[] data = Encoding.ASCII.GetBytes(content + new string('.', 2000 * int.Parse(id)));
+					byte[] data = new byte[20000 * int.Parse(id)];
+					random.NextBytes(data);
 					zip.Write(data, 0, data.Length);
 				}
 			}
