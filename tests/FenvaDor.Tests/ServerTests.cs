@@ -108,7 +108,8 @@ namespace FenvaDor.Tests
 				ListView details = Priv.Get<ListView>(form, "lvMapDetails");
 				Assert.Equal("Type", details.Items[0].Text);
 				Assert.Equal("Region", details.Items[0].SubItems[1].Text);
-				Assert.Equal(string.Format("{0} bytes", ((NmItem)europe.Tag).AttrByteSize), details.Items[2].SubItems[1].Text);
+				long size = ((NmItem)europe.Tag).AttrByteSize;
+				Assert.Equal(string.Format("{0:0} KB ({1} bytes)", size / 1024.0, size), details.Items[2].SubItems[1].Text);
 			}
 		}
 
