@@ -53,6 +53,57 @@ namespace FenvaDor.Tests
 		}
 
 		[Fact]
+		public void StartShowsTheVersionAndTheSavedMapFolderElseHome()
+		{
+			string saved = OptionManager.Get(OptionManager.optMapDir);
+			string dir = TempDir.Make();
+			try
+			{
+				OptionManager.Set(OptionManager.optMapDir, dir);
+				using (NokiaMapsForm form = new NokiaMapsForm())
+				{
+					Assert.Equal("FenvaDor Version " + Program.Version, form.Text);
+					Assert.Equal(dir, Priv.Get<TextBox>(form, "tbMapDir").Text);
+					Assert.StartsWith("0 file(s)", Priv.Get<Label>(form, "labDownloadInfo").Text);
+				}
+				OptionManager.Set(OptionManager.optMapDir, Path.Combine(dir, "gone"));
+				using (NokiaMapsForm form = new NokiaMapsForm())
+					Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Priv.Get<TextBox>(form, "tbMapDir").Text);
+			}
+			finally
+			{
+				OptionManager.Set(OptionManager.optMapDir, saved);
+			}
+		}
+
+		[Fact]
+		public void MapHistoryListsTheExtractedFolder()
+		{
+			string saved = OptionManager.Get(OptionManager.optMapDirUnzipped);
+			string dir = TempDir.Make();
+			try
+			{
+				OptionManager.Set(OptionManager.optMapDirUnzipped, dir);
+				using (NokiaMapsForm form = Form(TempDir.Make()))
+				{
+					Assert.StartsWith("No map history found", Priv.Get<Label>(new MapHistForm(form), "labMap").Text);
+					NmMapInfo.AddMap(dir, 3, "Germany", "03.00.07.03", "4");
+					NmMapInfo.AddVoice(dir, 3, "English male", "3.0", "201");
+					MapHistForm hist = new MapHistForm(form);
+					Assert.EndsWith("Nokia Maps 3, Version 03.00.07.03", Priv.Get<Label>(hist, "labMap").Text);
+					ListView lv = Priv.Get<ListView>(hist, "lvHist");
+					Assert.Equal(new string[] { "Map", "Germany", "03.00.07.03", "4" },
+						new string[] { lv.Items[0].SubItems[1].Text, lv.Items[0].SubItems[2].Text, lv.Items[0].SubItems[3].Text, lv.Items[0].SubItems[4].Text });
+					Assert.Equal("Voice", lv.Items[1].SubItems[1].Text);
+				}
+			}
+			finally
+			{
+				OptionManager.Set(OptionManager.optMapDirUnzipped, saved);
+			}
+		}
+
+		[Fact]
 		public void LocalFilesAreListedByTypeAndFilteredByVersion()
 		{
 			string dir = TempDir.Make();
@@ -181,6 +232,12 @@ namespace FenvaDor.Tests
 
 			using (NokiaMapsForm form = Form(TempDir.Make()))
 			{
+				form.Show();
+				form.BeginInvoke(new EventHandler(delegate { Priv.Click(form, "btnCancel_Click"); }));
+				Priv.Call(form, "ClearDestDir", dir);
+				Assert.Equal("Cleaning map dir canceled!", Priv.Get<Label>(form, "progressTotal").Text);
+				Assert.True(File.Exists(Path.Combine(dir, mapFiles[0])));
+
 				Priv.Call(form, "ClearDestDir", dir);
 				Assert.Equal("Cleaning map dir successfully terminated!", Priv.Get<Label>(form, "progressTotal").Text);
 				Assert.Contains("Deleting 4 files...", Priv.Get<TextBox>(Priv.Get<Log>(form, "log"), "tbLog").Text);
