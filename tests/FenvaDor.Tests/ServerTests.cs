@@ -88,7 +88,7 @@ namespace FenvaDor.Tests
 				TreeView tv = Priv.Get<TreeView>(form, "tvMaps");
 				TreeNode major2 = Find(tv.Nodes, "NOKIA Maps 2");
 				Find(major2.Nodes, "Map 2 Version 6.0.06h");
-				Assert.Equal(Color(System.Drawing.Color.Blue), Color(Find(major2.Nodes, "Map 2 Version 6.0.07h (current)").ForeColor));
+				Assert.Equal(System.Drawing.Color.Blue, Find(major2.Nodes, "Map 2 Version 6.0.07h (current)").ForeColor);
 				Assert.Throws<Exception>(() => Find(major2.Nodes, "Nokia Map compatible devices"));
 
 				TreeNode major3 = Find(tv.Nodes, "NOKIA Maps 3");
@@ -111,11 +111,6 @@ namespace FenvaDor.Tests
 				long size = ((NmItem)europe.Tag).AttrByteSize;
 				Assert.Equal(string.Format("{0:0} KB ({1} bytes)", size / 1024.0, size), details.Items[2].SubItems[1].Text);
 			}
-		}
-
-		static int Color(System.Drawing.Color c)
-		{
-			return c.ToArgb();
 		}
 
 		[Fact]
