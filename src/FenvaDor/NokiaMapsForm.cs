@@ -2270,11 +2270,16 @@ namespace FenvaDor
 
 		void DownloadListAddTreeNodeRecursive(TreeNode node, bool recursive)
 		{
-			if (node.Tag == null) return;
-			NmItem nmItem = (NmItem)node.Tag;
+			NmItem nmItem = node.Tag as NmItem;
 
-			if (nmItem.AttrFile.Equals(String.Empty) || nmItem.AttrByteSize <= 0)
+			// a node without a file of its own is not added, but its subnodes are
+			if (nmItem == null || nmItem.AttrFile.Equals(String.Empty) || nmItem.AttrByteSize <= 0)
+			{
+				if (recursive)
+					foreach (TreeNode subNode in node.Nodes)
+						DownloadListAddTreeNodeRecursive(subNode, recursive);
 				return;
+			}
 
 			if (LvDownloadListContains(nmItem))
 				return;

@@ -146,6 +146,25 @@ namespace FenvaDor.Tests
 		}
 
 		[Fact]
+		public void AllSubitemsOfAVersionAndAMajorAreScheduledOnce()
+		{
+			using (NokiaMapsForm form = FormWithTree(TempDir.Make()))
+			{
+				TreeView tv = Priv.Get<TreeView>(form, "tvMaps");
+				TreeNode major3 = Find(tv.Nodes, "NOKIA Maps 3");
+				ToolStripMenuItem allSubitems = new ToolStripMenuItem("Add all subitems to download list");
+				allSubitems.Tag = 3;
+				tv.SelectedNode = Find(major3.Nodes, "Map 3 Version 03.00.07.03 (current)");
+				Priv.Call(form, "tvMaps_tsiClick", allSubitems, EventArgs.Empty);
+				Assert.StartsWith("13 file(s), ", Priv.Get<Label>(form, "labDownloadInfo").Text);
+
+				tv.SelectedNode = major3;
+				Priv.Call(form, "tvMaps_tsiClick", allSubitems, EventArgs.Empty);
+				Assert.StartsWith("17 file(s), ", Priv.Get<Label>(form, "labDownloadInfo").Text);
+			}
+		}
+
+		[Fact]
 		public void VersionIsExportedAsHtml()
 		{
 			string file = Path.Combine(TempDir.Make(), "version.html");
