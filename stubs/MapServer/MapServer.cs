@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using ICSharpCode.SharpZipLib.Zip;
+using TalteFen;
 
 namespace MapServer
 {
@@ -76,9 +77,9 @@ namespace MapServer
 			byte[] body;
 			if (path.Equals("pg") || path.Equals("vt"))
 			{
-				List<Packet> request = Packet.Read(ctx.Request.Url.Query.TrimStart('?'));
+				NmTlvPacketCollection request = NmTlvPacketCollection.Parse(ctx.Request.Url.Query.TrimStart('?'));
 				List<XmlElement> items = path.Equals("vt") ? CurrentVersion(request) : Packages(request);
-				body = Encoding.ASCII.GetBytes(Packet.Answer(items));
+				body = Encoding.ASCII.GetBytes(AnswerHex(items));
 				ctx.Response.ContentType = "application/x-tlv";
 			}
 			else
@@ -110,11 +111,15 @@ namespace MapServer
 		/// <summary>
 		/// 'vt' carries the major in packet 0x49; the answer is the current version's four bytes.
 		/// </summary>
-		private List<XmlElement> CurrentVersion(List<Packet> request)
+		private List<XmlElement> CurrentVersion(NmTlvPacketCollection request)
 		{
 			List<XmlElement> items = new List<XmlElement>();
-			Packet majorPacket = request.Find(delegate(Packet p) { return p.Id == 0x49; });
-			XmlElement major = (majorPacket == null) ? null : Major("Value", majorPacket.UInt().ToString());
+			XmlElement major = null;
+			foreach (NmTlvPacket p in request)
+			{
+				if (p.Id == 0x49)
+					major = Major("Value", p.GetUInt32().ToString());
+			}
 			if (major == null)
 				return items;
 
@@ -129,21 +134,19 @@ namespace MapServer
 		/// <summary>
 		/// 'pg': the package (0x41) says what is asked; "Ver" the map version, "OS" the software's major.
 		/// </summary>
-		private List<XmlElement> Packages(List<Packet> request)
+		private List<XmlElement> Packages(NmTlvPacketCollection request)
 		{
-			string package = "", ver = null, os = null;
-			for (int i = 0; i < request.Count; i++)
+			string package = "", name = null, ver = null, os = null;
+			foreach (NmTlvPacket p in request)
 			{
-				Packet p = request[i];
 				if (p.Id == 0x41)
-					package = p.Str(false);
-				else if (p.Id == 0x44 && i + 1 < request.Count && request[i + 1].Id == 0x45)
-				{
-					if (p.Str(false).Equals("Ver"))
-						ver = request[i + 1].Str(true);
-					else if (p.Str(false).Equals("OS"))
-						os = request[i + 1].Str(false);
-				}
+					package = p.GetStr(TlvStringEncoding.Char);
+				else if (p.Id == 0x44)
+					name = p.GetStr(TlvStringEncoding.Char);
+				else if (p.Id == 0x45 && "Ver".Equals(name))
+					ver = p.GetStr(TlvStringEncoding.WChar);
+				else if (p.Id == 0x45 && "OS".Equals(name))
+					os = p.GetStr(TlvStringEncoding.Char);
 			}
 
 			List<XmlElement> items = new List<XmlElement>();
@@ -248,78 +251,24 @@ namespace MapServer
 			item.SetAttribute("MD5", BitConverter.ToString(MD5.Create().ComputeHash(zipBytes)).Replace("-", "").ToLower());
 			return item;
 		}
-	}
-
-	/// <summary>
-	/// One TLV packet: id byte, two length bytes (low first), data.
-	/// </summary>
-	class Packet
-	{
-		public byte Id;
-		public byte[] Data;
 
 		/// <summary>
-		/// Reads the packets of a request written as hex characters, two a byte.
+		/// The answer: 0x40 for each item, its attributes as 0x44 name and 0x45 value, then 0x00.
 		/// </summary>
-		public static List<Packet> Read(string hex)
+		private static string AnswerHex(List<XmlElement> items)
 		{
-			byte[] bytes = new byte[hex.Length / 2];
-			for (int i = 0; i < bytes.Length; i++)
-				bytes[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
-			List<Packet> packets = new List<Packet>();
-			for (int idx = 0; idx + 3 <= bytes.Length; )
-			{
-				Packet p = new Packet();
-				p.Id = bytes[idx];
-				int len = bytes[idx + 1] | (bytes[idx + 2] << 8);
-				p.Data = new byte[Math.Min(len, bytes.Length - idx - 3)];
-				Array.Copy(bytes, idx + 3, p.Data, 0, p.Data.Length);
-				packets.Add(p);
-				idx += 3 + len;
-			}
-			return packets;
-		}
-
-		public uint UInt()
-		{
-			return (Data.Length < 4) ? 0 : BitConverter.ToUInt32(Data, 0);
-		}
-
-		/// <summary>
-		/// A zero-terminated string, two bytes a character when wide.
-		/// </summary>
-		public string Str(bool wide)
-		{
-			string s = wide ? Encoding.Unicode.GetString(Data) : Encoding.ASCII.GetString(Data);
-			int end = s.IndexOf('\0');
-			return (end < 0) ? s : s.Substring(0, end);
-		}
-
-		/// <summary>
-		/// The answer: 0x40 for each item, its attributes as 0x44 name (bytes) and 0x45 value
-		/// (two bytes a character), then 0x00.
-		/// </summary>
-		public static string Answer(List<XmlElement> items)
-		{
-			StringBuilder sb = new StringBuilder();
+			NmTlvPacketCollection packets = new NmTlvPacketCollection();
 			foreach (XmlElement item in items)
 			{
-				Write(sb, 0x40, new byte[0]);
+				packets.Add(0x40);
 				foreach (XmlAttribute attr in item.Attributes)
 				{
-					Write(sb, 0x44, Encoding.ASCII.GetBytes(attr.Name + "\0"));
-					Write(sb, 0x45, Encoding.Unicode.GetBytes(attr.Value + "\0"));
+					packets.Add(0x44, attr.Name, TlvStringEncoding.Char);
+					packets.Add(0x45, attr.Value, TlvStringEncoding.WChar);
 				}
 			}
-			Write(sb, 0x00, new byte[0]);
-			return sb.ToString();
-		}
-
-		private static void Write(StringBuilder sb, byte id, byte[] data)
-		{
-			sb.AppendFormat("{0:X2}{1:X2}{2:X2}", id, data.Length & 0xff, data.Length >> 8);
-			foreach (byte b in data)
-				sb.AppendFormat("{0:X2}", b);
+			packets.Add(0x00);
+			return packets.ToString();
 		}
 	}
 }
