@@ -72,6 +72,7 @@ namespace FenvaDor
 		private Button btnShowLog;
 		private Log log;
 		private bool inProgress;
+		private ContextMenuStrip contextMenu;	// the last right-click menu, disposed when the next one is made
 		private Label progressSpeed;
 		private ToolStripMenuItem btnShowMapHist;
 		private Panel panel2;
@@ -1364,7 +1365,7 @@ namespace FenvaDor
 			MD5CryptoServiceProvider md5Gen = new MD5CryptoServiceProvider();
 			WebClient wClient = new WebClient();
 			pgBar.Minimum = 0;
-			pgBar.Maximum = (int)byteSize;
+			pgBar.Maximum = (int)Math.Min(byteSize, int.MaxValue);
 			pgBar.Value = 0;
 
 			WebProxy proxy = OptionManager.GetProxy();
@@ -1380,7 +1381,7 @@ namespace FenvaDor
 				using (BinaryReader reader = new BinaryReader(wClient.OpenRead(nmItem.AttrFile)))
 				using (BinaryWriter writer = new BinaryWriter(System.IO.File.Create(partFilePath, 8192, FileOptions.None)))
 				{
-					int totalWrote = 0;
+					long totalWrote = 0;
 					int wrote = 0;
 					DateTime dtStarted = DateTime.Now;
 					DateTime dtLastShown = dtStarted;
@@ -1390,7 +1391,7 @@ namespace FenvaDor
 						writer.Write(buf, 0, wrote);
 						totalWrote += wrote;
 						if (totalWrote <= pgBar.Maximum)
-							pgBar.Value = totalWrote;
+							pgBar.Value = (int)totalWrote;
 						string statStr;
 						if ((statStr = ProgressStatStr(byteSize, totalWrote, dtStarted, ref dtLastShown)) != null)
 							ProgressSpeed(statStr);
@@ -1464,6 +1465,9 @@ namespace FenvaDor
 				this.Cursor = Cursors.WaitCursor;
 				string diskCacheDir = Path.Combine(dirName, "diskcache");
 				string mapLoaderDir = Path.Combine(dirName, "MapLoader");
+				// where the file system ignores case, "A" to "F" are the folders "a" to "f"
+				if (Directory.Exists(diskCacheDir.ToUpperInvariant()) && Directory.Exists(diskCacheDir.ToLowerInvariant()))
+					Array.Resize(ref hashDirs, 16);
 
 				//count all files
 				foreach (string subDir1 in hashDirs)
@@ -2059,7 +2063,7 @@ namespace FenvaDor
 					ProgressTotal("Downloading{0} item {1} of {2}: {3}", proxyStr, curFile, totalFiles, nmItem.AttrName);
 					Application.DoEvents();
 					string md5Str = HttpDownload(nmItem, filePath);
-					if (!String.IsNullOrEmpty(md5Str) &&
+					if (!String.IsNullOrEmpty(md5Str) && md5Str.Equals(hashStr, StringComparison.InvariantCultureIgnoreCase) &&
 						nmItem.SaveForFile(filePath))
 					{ 
 						lvDownload.Items.Remove(lvi);
@@ -2067,8 +2071,12 @@ namespace FenvaDor
 					}
 					else
 					{
-						DeleteFile(filePath);
-						DeleteFile(NmItem.InfoFilenameFor(filePath));
+						// "": canceled or failed before the local file was replaced, so it is kept
+						if (md5Str != "")
+						{
+							DeleteFile(filePath);
+							DeleteFile(NmItem.InfoFilenameFor(filePath));
+						}
 						log.AppendLine("Error: download {0} [{1} bytes]", Path.GetFileName(filePath), nmItem.AttrByteSize);
 					}
 					curFile++;
@@ -2677,7 +2685,8 @@ namespace FenvaDor
 				
 				if (lView.SelectedNode == null) return;
 				NmItem nmInfo = lView.SelectedNode.Tag as NmItem;
-				ContextMenuStrip lvMapMapsMenu = new ContextMenuStrip();
+				if (contextMenu != null) contextMenu.Dispose();
+				ContextMenuStrip lvMapMapsMenu = contextMenu = new ContextMenuStrip();
 				lvMapMapsMenu.RenderMode = ToolStripRenderMode.System;
 				lvMapMapsMenu.ShowImageMargin = false;
 					System.Windows.Forms.ToolStripItem tsi = new ToolStripMenuItem("Add item to download list");
@@ -3120,7 +3129,8 @@ namespace FenvaDor
 				if (senderLv.SelectedItems.Count <= 0)
 					return;
 
-				ContextMenuStrip lvMapMapsMenu = new ContextMenuStrip();
+				if (contextMenu != null) contextMenu.Dispose();
+				ContextMenuStrip lvMapMapsMenu = contextMenu = new ContextMenuStrip();
 				lvMapMapsMenu.RenderMode = ToolStripRenderMode.System;
 				lvMapMapsMenu.ShowImageMargin = false;
 				System.Windows.Forms.ToolStripItem tsi;

@@ -139,6 +139,15 @@ namespace FenvaDor.Tests
 				Assert.Equal("Download operation successfully terminated!", Priv.Get<Label>(form, "progressTotal").Text);
 				Assert.Equal("Region_3_03.00.07.03-Germany.zip", Priv.Get<ListView>(form, "lvMapMaps").Items[0].Text);
 				Assert.Equal(2, Priv.Get<ListView>(form, "lvMapCityIndexes").Items.Count);
+
+				// a file whose checksum is not the item's is not kept, and stays scheduled
+				TreeNode tiles = Find(version.Nodes, "Map tiles");
+				((NmItem)tiles.Tag)["MD5"] = "00000000000000000000000000000000";
+				tv.SelectedNode = tiles;
+				Priv.Click(form, "btnAddDownload_Click");
+				Priv.Click(form, "btnDoDownload_Click");
+				Assert.Single(schedule.Items);
+				Assert.False(File.Exists(Path.Combine(mapDir, "Maptiles_3_03.00.07.03-Map_tiles.zip")));
 			}
 			NmItem local = NmItem.ForFile(Path.Combine(mapDir, "Region_3_03.00.07.03-Germany.zip"));
 			Assert.Equal(new FileInfo(Path.Combine(mapDir, "Region_3_03.00.07.03-Germany.zip")).Length, local.AttrByteSize);
