@@ -302,13 +302,14 @@ namespace TalteFen
 
         public bool Save(String dir)
         {
+            XmlWriter writer = null;
             try
             {
                 XmlWriterSettings settings = new XmlWriterSettings();
                 settings.NewLineHandling = NewLineHandling.Replace;
                 settings.Indent = true;
                 filename = Path.Combine(dir, mapInfoFilename);
-                XmlWriter writer = XmlWriter.Create(filename, settings);
+                writer = XmlWriter.Create(filename, settings);
                 // Writes the declaration with standalone="yes".
                 writer.WriteStartDocument(true);
                 writer.WriteStartElement("Properties");
@@ -348,6 +349,11 @@ namespace TalteFen
             }
             catch
             {
+                // A write that threw left the file open; an error while closing it changes nothing.
+                if (writer != null)
+                {
+                    try { writer.Close(); } catch { }
+                }
                 filename = null;
                 return false;
             }
@@ -447,7 +453,7 @@ namespace TalteFen
         {
             NmMapInfoElement exist = elements.Find(delegate(NmMapInfoElement el)
             {
-                return el.Id.Equals(mapId) && el.Version.Equals(mapVersion);
+                return el.Id.Equals(mapId) && el.Version.Equals((mapVersion == null) ? "" : mapVersion);
             });
             if (exist == null)
             {
@@ -472,7 +478,7 @@ namespace TalteFen
         {
             NmMapInfoElement exist = elements.Find(delegate(NmMapInfoElement el)
             {
-                return el.Id.Equals(voiceId) && el.Version.Equals(voiceVersion);
+                return el.Id.Equals(voiceId) && el.Version.Equals((voiceVersion == null) ? "" : voiceVersion);
             });
             if (exist == null)
             {

@@ -367,10 +367,15 @@ namespace TalteFen
             return true;
         }
 
-        // override object.GetHashCode
+        // override object.GetHashCode: equal items hold the same names and values, in any order
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = this.MapMajor;
+            foreach(String attr in this.Attributes.AttrNames)
+            {
+                hash += attr.GetHashCode() ^ this.Attributes[attr].GetHashCode();
+            }
+            return hash;
         }
 
         public bool Equals(Object x, Object y)

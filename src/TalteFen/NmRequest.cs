@@ -83,22 +83,21 @@ namespace TalteFen
             req.UserAgent = "Map Loader";
             req.Accept = "application/x-tlv";
 
-            HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
+            // the response is closed on every way out, so its connection goes back to the pool
+            using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse()) {
+                // if header "Content-Type: application/x-tlv" and Result = OK (200)
+                if (resp.StatusCode != HttpStatusCode.OK
+                    || !resp.ContentType.Equals("application/x-tlv")) {
+                    return new NmResponse();
+                }
 
-            // if header "Content-Type: application/x-tlv" and Result = OK (200)
-            if (resp.StatusCode != HttpStatusCode.OK
-                || !resp.ContentType.Equals("application/x-tlv")) {
-                return new NmResponse();
+                NmResponse response = new NmResponse(resp.GetResponseStream(), NmTlvDataFormat.HexChars, this.mapMajor);
+
+                response.ResponseUri = resp.ResponseUri.ToString();
+                response.Server = resp.Server;
+
+                return response;
             }
-
-            NmResponse response = new NmResponse(resp.GetResponseStream(), NmTlvDataFormat.HexChars, this.mapMajor);
-
-            response.ResponseUri = resp.ResponseUri.ToString();
-            response.Server = resp.Server;
-
-            resp.Close();
-
-            return response;
         }
 
         public NmResponse Send(string requestCmd, NmTlvPacketCollection request)

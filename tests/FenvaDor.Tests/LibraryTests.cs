@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using TalteFen;
 using Xunit;
@@ -77,6 +78,7 @@ namespace FenvaDor.Tests
 			Assert.Equal(3, loaded.MapMajor);
 			Assert.Equal(map.AttributeNames, loaded.AttributeNames);
 			Assert.True(map.FileExistsAndEquals(dir));
+			Assert.Single(new HashSet<NmItem>(new NmItem[] { map, loaded }));
 			map["MD5"] = "changed";
 			Assert.False(map.FileExistsAndEquals(dir));
 			Assert.Null(NmItem.ForFile(Path.Combine(dir, "missing.zip")));
