@@ -2670,7 +2670,7 @@ namespace FenvaDor
 
 		private void tvMaps_MouseDown(object sender, MouseEventArgs e)
 		{
-			TreeView lView = (TreeView)sender;
+			TreeView tView = (TreeView)sender;
 			base.OnMouseDown(e);
 
 			// Show menu only if the right mouse button is clicked.
@@ -2679,34 +2679,34 @@ namespace FenvaDor
 				// Point where the mouse is clicked.
 				Point p = new Point(e.X, e.Y);
 				// Get the item that is clicked on.
-				TreeNode tn = lView.GetNodeAt(p.X, p.Y);
+				TreeNode tn = tView.GetNodeAt(p.X, p.Y);
 				// Sanity check
-				lView.SelectedNode = tn;
+				tView.SelectedNode = tn;
 				
-				if (lView.SelectedNode == null) return;
-				NmItem nmInfo = lView.SelectedNode.Tag as NmItem;
+				if (tView.SelectedNode == null) return;
+				NmItem nmInfo = tView.SelectedNode.Tag as NmItem;
 				if (contextMenu != null) contextMenu.Dispose();
-				ContextMenuStrip lvMapMapsMenu = contextMenu = new ContextMenuStrip();
-				lvMapMapsMenu.RenderMode = ToolStripRenderMode.System;
-				lvMapMapsMenu.ShowImageMargin = false;
+				ContextMenuStrip tvMapsMenu = contextMenu = new ContextMenuStrip();
+				tvMapsMenu.RenderMode = ToolStripRenderMode.System;
+				tvMapsMenu.ShowImageMargin = false;
 					System.Windows.Forms.ToolStripItem tsi = new ToolStripMenuItem("Add item to download list");
 					tsi.Tag = 1;
 					tsi.Enabled = nmInfo != null && !nmInfo.AttrFile.Equals(String.Empty) && nmInfo.AttrByteSize > 0;
 					tsi.Click += new EventHandler(tvMaps_tsiClick);
-					lvMapMapsMenu.Items.Add(tsi);
+					tvMapsMenu.Items.Add(tsi);
 					tsi = new ToolStripMenuItem("Add direct subitems to download list");
 					tsi.Tag = 2;
-					tsi.Enabled = lView.SelectedNode.Nodes.Count > 0;
+					tsi.Enabled = tView.SelectedNode.Nodes.Count > 0;
 					tsi.Click += new EventHandler(tvMaps_tsiClick);
-					lvMapMapsMenu.Items.Add(tsi);
+					tvMapsMenu.Items.Add(tsi);
 					tsi = new ToolStripMenuItem("Add all subitems to download list");
 					tsi.Tag = 3;
-					tsi.Enabled = lView.SelectedNode.Nodes.Count > 0;
+					tsi.Enabled = tView.SelectedNode.Nodes.Count > 0;
 					tsi.Click += new EventHandler(tvMaps_tsiClick);
-					lvMapMapsMenu.Items.Add(tsi);
+					tvMapsMenu.Items.Add(tsi);
 
 				// Show menu.
-				lvMapMapsMenu.Show(lView, e.Location);
+				tvMapsMenu.Show(tView, e.Location);
 			}
 		}
 
@@ -2999,16 +2999,16 @@ namespace FenvaDor
 						(lv == lvMapCityIndexes && nmInfo.IsCityIndex) || 
 						(lv == lvMapVoices && nmInfo.IsVoice))
 					{
-						ListViewItem items = LvMapsGetLvExistingItem(lv, fInfo.Name);
-						if (items == null)
+						ListViewItem lvItem = LvMapsGetLvExistingItem(lv, fInfo.Name);
+						if (lvItem == null)
 						{
-							items = new ListViewItem(fInfo.Name);
+							lvItem = new ListViewItem(fInfo.Name);
 							ListViewItem.ListViewSubItem[] subItems = new ListViewItem.ListViewSubItem[]{
-									new ListViewItem.ListViewSubItem(items, SizeStr(fInfo.Length, SizeFormat.Size)) };
-							items.SubItems.AddRange(subItems);
-							lv.Items.Add(items);
+									new ListViewItem.ListViewSubItem(lvItem, SizeStr(fInfo.Length, SizeFormat.Size)) };
+							lvItem.SubItems.AddRange(subItems);
+							lv.Items.Add(lvItem);
 						}
-						items.Tag = true;
+						lvItem.Tag = true;
 					}
 				}
 			}

@@ -190,8 +190,8 @@ namespace TalteFen
                 } else if (this.IsMap) {
                     filename = String.Format("{0}_{1}_{2}-{3}{4}", this.AttrType, this.MapMajor, this.AttrVer, this.AttrName, ext);
                 } else if (this.IsCityIndex) {
-                    string citizen = AttrName.Replace("Index ", "").Replace("Index", "").Trim();
-                    filename = String.Format("{0}_{1}_{2}-{3}{4}", this.AttrType, this.MapMajor, this.AttrVer, citizen, ext);
+                    string city = AttrName.Replace("Index ", "").Replace("Index", "").Trim();
+                    filename = String.Format("{0}_{1}_{2}-{3}{4}", this.AttrType, this.MapMajor, this.AttrVer, city, ext);
                 } else {
                     filename = String.Format("{0}_{1}_{2}-{3}_{4}{5}", this.AttrType, this.MapMajor, this.AttrVer, this.AttrName, fn, ext);
                 }

@@ -20,7 +20,7 @@ namespace TalteFen
             }
 
             // Compute the number of bytes from the string data.
-            ArrayList largeEnough = new ArrayList();
+            ArrayList byteList = new ArrayList();
 
             // Loop through the strData in 2 char intervals; convert each gathered chars into a byte.
             for(int i=idx; i+1 < idx + length; i+=2) {
@@ -28,19 +28,19 @@ namespace TalteFen
 
                 byte b;
                 if (byte.TryParse(s, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out b)) {
-                    largeEnough.Add(b);
+                    byteList.Add(b);
                 } else {
                     return null;
                 }
             }
 
-            return (byte[])largeEnough.ToArray(typeof(byte));
+            return (byte[])byteList.ToArray(typeof(byte));
         }
 
         public static byte[] GetBytes(Stream stream)
         {
             // Compute the number of bytes from the string data.
-            ArrayList largeEnough = new ArrayList();
+            ArrayList byteList = new ArrayList();
             ASCIIEncoding ae = new ASCIIEncoding();
 
             // Loop through the strData in 2 char intervals; convert each gathered chars into a byte.
@@ -48,13 +48,13 @@ namespace TalteFen
             while (stream.Read(b2, 0, 2) == 2) {
                 byte b;
                 if (byte.TryParse(ae.GetString(b2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out b)) {
-                    largeEnough.Add(b);
+                    byteList.Add(b);
                 } else {
                     return null;
                 }
             }
 
-            return (byte[])largeEnough.ToArray(typeof(byte));
+            return (byte[])byteList.ToArray(typeof(byte));
         }
 
         public static int VersionComparer(string a, string b)
