@@ -1060,9 +1060,9 @@ namespace FenvaDor
 			TimeSpan tsRemain = TimeSpan.FromSeconds(remainSecs);
 			DateTime tEta = DateTime.Now + tsRemain;
 			string sRemain = string.Concat(new string[]{
-				((tsRemain.Days > 0) ? ((int)tsRemain.Days).ToString("00") + "." : ""),
-				((tsRemain.Hours > 0) ? ((int)tsRemain.Hours).ToString("00") + ":" : ""),
-				((int)tsRemain.Minutes).ToString("00"), ":", ((int)tsRemain.Seconds).ToString("00")
+				((tsRemain.Days > 0) ? tsRemain.Days.ToString("00") + "." : ""),
+				((tsRemain.Hours > 0) ? tsRemain.Hours.ToString("00") + ":" : ""),
+				tsRemain.Minutes.ToString("00"), ":", tsRemain.Seconds.ToString("00")
 			});
 			string sEta = tEta.ToString("dd.MM.yyyy HH:mm:ss");
 			if (secsElapsed <= 2)
@@ -1083,7 +1083,7 @@ namespace FenvaDor
 			double speedKBs = (totalKB / secsElapsed);
 			string avgSpeed;
 			if (secsElapsed < 2 || Double.IsInfinity(speedKBs))
-				avgSpeed = string.Format("Speed: *");
+				avgSpeed = "Speed: *";
 			else if (speedKBs < 1024)
 				avgSpeed = string.Format("Speed: {0:0} KB/s", speedKBs);
 			else
@@ -1308,7 +1308,6 @@ namespace FenvaDor
 					if ((File.GetAttributes(filePath) & FileAttributes.ReadOnly)
 						== FileAttributes.ReadOnly)
 						File.SetAttributes(filePath, FileAttributes.Normal);
-					FileAttributes attributes = File.GetAttributes(filePath);
 					File.Delete(filePath);
 				}
 			} //end try
@@ -2092,7 +2091,7 @@ namespace FenvaDor
 				ProgressClear();
 				ProgressTotal(CancelCheck() ? "Download operation canceled!" : "Download operation successfully terminated!");
 				if (CancelCheck())
-					log.AppendLine(String.Format("Error: download operation canceled!"));
+					log.AppendLine("Error: download operation canceled!");
 				ActionEnd();
 			}
 		}
@@ -2294,7 +2293,7 @@ namespace FenvaDor
 
 			ListViewItem item = new ListViewItem(TvNodeText(nmItem));
 			ListViewItem.ListViewSubItem[] subItems = new ListViewItem.ListViewSubItem[]{
-							new ListViewItem.ListViewSubItem(item, String.Format("{0}", SizeStr(nmItem.AttrByteSize, SizeFormat.Size))),
+							new ListViewItem.ListViewSubItem(item, SizeStr(nmItem.AttrByteSize, SizeFormat.Size)),
 							new ListViewItem.ListViewSubItem(item, 
 								String.IsNullOrEmpty(nmItem.AttrVer) ? 
 									String.Format("V{0}", nmItem.MapMajor) :
@@ -2927,7 +2926,7 @@ namespace FenvaDor
 						itemList.Add(new ComboItem(nmInfo));
 					if (!majorList.Contains(nmInfo.MapMajor))
 					{
-						NmItem nmMajor = new NmItem((NmAttributeCollection)null, nmInfo.MapMajor);
+						NmItem nmMajor = new NmItem(null, nmInfo.MapMajor);
 						if (itemList.Find(delegate(ComboItem cb) { return (cb.NmItem != null && cb.NmItem.MapMajor == nmMajor.MapMajor && String.IsNullOrEmpty(cb.NmItem.AttrVer)); }) == null)
 							itemList.Add(new ComboItem(nmMajor));
 						majorList.Add(nmInfo.MapMajor);

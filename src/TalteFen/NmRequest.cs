@@ -204,7 +204,7 @@ namespace TalteFen
 
             case NmRequestType.GetClientsInfo:
                 {
-                    requestCmd		= ("pg");
+                    requestCmd = "pg";
                     if (mapMajor == 3) {
                         request.Add(new byte[] {0x01, 0x08, 0x00});
                         request.Add(0x41, "mclients", TlvStringEncoding.Char);
