@@ -2493,19 +2493,19 @@ namespace FenvaDor
 				if (parent.ContainsKey(NodeNameMapRoot(mapMajor, mapVersion)))
 					parent.RemoveByKey(NodeNameMapRoot(mapMajor, mapVersion));
 			
-				TreeNode tTemp2 = new TreeNode(string.Format("Map {0} Version {1}", mapMajor, mapVersion));
+				TreeNode tMapRoot = new TreeNode(string.Format("Map {0} Version {1}", mapMajor, mapVersion));
 				if (mapVersion.Equals(actualVersion))
 				{
-					tTemp2.Text += " (current)";
-					tTemp2.ForeColor = Color.Blue;
+					tMapRoot.Text += " (current)";
+					tMapRoot.ForeColor = Color.Blue;
 				}
-				tTemp2.Name = NodeNameMapRoot(mapMajor, mapVersion);
-				parent.Add(tTemp2);
+				tMapRoot.Name = NodeNameMapRoot(mapMajor, mapVersion);
+				parent.Add(tMapRoot);
 
 				TreeNode tMap = new TreeNode("Maps");
 				tMap.Tag = category;
 				tMap.Name = NodeNameMapMap(mapMajor, mapVersion);
-				tTemp2.Nodes.Add(tMap);
+				tMapRoot.Nodes.Add(tMap);
 				TvAddMapChildren(tMap, category, nmItems);
 
 				long items = 0, totalSize = 0;
@@ -2518,7 +2518,7 @@ namespace FenvaDor
 				{
 					TreeNode tIndex = new TreeNode("City Indexes");
 					tIndex.Name = NodeNameIndexes(mapMajor, mapVersion);
-					tTemp2.Nodes.Add(tIndex);
+					tMapRoot.Nodes.Add(tIndex);
 
 					foreach (NmItem nmItem in indexCollection)
 					{
@@ -2543,11 +2543,11 @@ namespace FenvaDor
 					TreeNode tTemp = new TreeNode(TvNodeText(nmMapTile));
 					tTemp.Name = NodeNameTiles(mapMajor, mapVersion);
 					tTemp.Tag = nmMapTile;
-					tTemp2.Nodes.Add(tTemp);
+					tMapRoot.Nodes.Add(tTemp);
 				}
 				#endregion
 				
-				TvSortNmItem(tTemp2);
+				TvSortNmItem(tMapRoot);
 			}
 			return true;
 		}

@@ -119,9 +119,9 @@ namespace TalteFen
             }
 
             // Directories with "diskcache" or "MapLoader" are considered okay (but will be overwritten)
-            string dir2 = Path.Combine(dir, "diskcache");
-            string dir3 = Path.Combine(dir, "MapLoader");
-            if (Directory.Exists(dir2) || Directory.Exists(dir3)) {
+            string diskCacheDir = Path.Combine(dir, "diskcache");
+            string mapLoaderDir = Path.Combine(dir, "MapLoader");
+            if (Directory.Exists(diskCacheDir) || Directory.Exists(mapLoaderDir)) {
                 return true;
             }
 
